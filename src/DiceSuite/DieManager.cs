@@ -263,7 +263,6 @@ namespace DiceSuite
 				DieAudio.Instance.PlaySound("CanToss");
 				AllHome?.Invoke();
 				DiceComingHome = false;
-				if (dice.landed) RollFinished?.Invoke();
 				SetCanToss(true);
 			}
 		}

@@ -20,12 +20,12 @@ namespace DiceSuite
         [ContextMenu("Setup Using Rotation")]
         public void SetupRotators()
         {
-            // Slot 0 is left at zero and the list's first object is skipped, so the face number
-            // indexes directly; the final slot is never written.
+            // Slot 0 is left at zero and the list's objects fill slots 1 on, so the face number
+            // indexes directly.
             VectorSO.vectors = new Vector3[GameObjects.Count + 1];
-            for (int i = 1; i < GameObjects.Count; i++)
+            for (int i = 0; i < GameObjects.Count; i++)
             {
-                VectorSO.vectors[i] = GameObjects[i].transform.rotation.eulerAngles;
+                VectorSO.vectors[i + 1] = GameObjects[i].transform.rotation.eulerAngles;
             }
         }
     }
