@@ -86,7 +86,6 @@ namespace UnityEngine
     public class Collider : Behaviour
     {
         public bool isTrigger;
-        public Vector3 center;
 
         internal Rigidbody attachedRigidbody
         {
@@ -104,7 +103,6 @@ namespace UnityEngine
             }
         }
 
-        internal Vector3 worldCenter { get { return transform.position + transform.rotation * center; } }
 
         /// <summary>
         /// Half the size of the world-axis box around the turned shape.
@@ -131,7 +129,7 @@ namespace UnityEngine
         /// <summary>
         /// The point's position in the box's own frame, from its centre.
         /// </summary>
-        internal Vector3 ToLocal(Vector3 point) { return Quaternion.Inverse(transform.rotation) * (point - worldCenter); }
+        internal Vector3 ToLocal(Vector3 point) { return Quaternion.Inverse(transform.rotation) * (point - transform.position); }
     }
 
     public class SphereCollider : Collider
@@ -149,8 +147,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public struct LayerMask
@@ -204,7 +200,7 @@ namespace UnityEngine
                 if (enter <= exit && enter < nearest)
                 {
                     nearest = enter;
-                    hitInfo = new RaycastHit { collider = box, distance = enter, point = ray.origin + ray.direction * enter };
+                    hitInfo = new RaycastHit { collider = box };
                 }
             }
             return hitInfo.collider != null;
@@ -279,7 +275,7 @@ namespace UnityEngine
             {
                 foreach (var other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body))
                 {
-                    Vector3 delta = other.worldCenter - own.worldCenter;
+                    Vector3 delta = other.transform.position - own.transform.position;
                     Vector3 reach = own.extents + other.extents;
                     int axis = -1;
                     float depth = float.MaxValue;
@@ -314,8 +310,8 @@ namespace UnityEngine
                     contacts.Add(other);
                     if (!body.contacts.Contains(other))
                     {
-                        Host.SendToObject(body.gameObject, "OnCollisionEnter", new Collision());
                         Host.SendToObject(other.gameObject, "OnCollisionEnter", new Collision());
+                        Host.SendToObject(body.gameObject, "OnCollisionEnter", new Collision());
                     }
                 }
             }
@@ -341,7 +337,7 @@ namespace UnityEngine
         {
             Transform t = body.transform;
             var box = body.GetComponent<BoxCollider>();
-            float bottom = box == null ? 0 : box.worldCenter.y - box.extents.y;
+            float bottom = box == null ? 0 : box.transform.position.y - box.extents.y;
             Vector3 upmost = Vector3.up;
             float best = -2f;
             foreach (var axis in new[] { new Vector3(1, 0, 0), Vector3.up, new Vector3(0, 0, 1) })
@@ -364,7 +360,7 @@ namespace UnityEngine
             }
             if (box != null)
             {
-                t.position += new Vector3(0, bottom - (box.worldCenter.y - box.extents.y), 0);
+                t.position += new Vector3(0, bottom - (box.transform.position.y - box.extents.y), 0);
             }
             body.linearVelocity = body.angularVelocity = Vector3.zero;
             body.restTime += Host.FrameTime;
@@ -388,13 +384,13 @@ namespace UnityEngine
             {
                 if (b is BoxCollider box)
                 {
-                    Vector3 local = box.ToLocal(sphere.worldCenter);
+                    Vector3 local = box.ToLocal(sphere.transform.position);
                     var nearest = new Vector3(Math.Clamp(local.x, -box.size.x / 2, box.size.x / 2), Math.Clamp(local.y, -box.size.y / 2, box.size.y / 2), Math.Clamp(local.z, -box.size.z / 2, box.size.z / 2));
                     return Vector3.Distance(local, nearest) < sphere.radius;
                 }
-                return Vector3.Distance(a.worldCenter, b.worldCenter) < sphere.radius + ((SphereCollider)b).radius;
+                return Vector3.Distance(a.transform.position, b.transform.position) < sphere.radius + ((SphereCollider)b).radius;
             }
-            Vector3 delta = a.worldCenter - b.worldCenter;
+            Vector3 delta = a.transform.position - b.transform.position;
             Vector3 reach = a.extents + b.extents;
             return Math.Abs(delta.x) < reach.x && Math.Abs(delta.y) < reach.y && Math.Abs(delta.z) < reach.z;
         }
