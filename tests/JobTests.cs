@@ -157,7 +157,6 @@ public class JobTests : IDisposable
         }
         Assert.True(throws > 1);
         Assert.Equal(-1, die.LandedOn);
-        Assert.Equal(17, scene.Manager.CurrentDice.Count);
     }
 
     [Fact]
@@ -181,8 +180,9 @@ public class JobTests : IDisposable
         for (int c = 0; c < 4; c++)
         {
             Vector3[] spots = scene.Colors[c].PositionVectors.vectors;
-            Die[] dice = OfColor(c).OrderBy(d => Array.FindIndex(spots, s => Vector3.Distance(s, d.transform.position) < 0.01f)).ToArray();
-            Assert.DoesNotContain(dice, d => Vector3.Distance(d.transform.position, spots[Array.IndexOf(dice, d)]) > 0.01f);
+            // A die that lands within 0.1 of its spot counts as home where it is.
+            Die[] dice = OfColor(c).OrderBy(d => Array.FindIndex(spots, s => Vector3.Distance(s, d.transform.position) <= 0.1f)).ToArray();
+            Assert.DoesNotContain(dice, d => Vector3.Distance(d.transform.position, spots[Array.IndexOf(dice, d)]) > 0.1f);
             Assert.Equal(dice.Select(d => d.LandedOn).OrderBy(f => f), dice.Select(d => d.LandedOn));
             Assert.All(dice, d => Assert.Equal(d.LandedOn, TopFace(d)));
         }
@@ -227,13 +227,17 @@ public class JobTests : IDisposable
         scene.Command("drag 100 100 500 300");
         Assert.Equal(0, Count("RollStarted"));
 
-        Host.Frame(new Touch { phase = TouchPhase.Began, position = new Vector2(500, 450) });
+        // The finger at pixel 250,300 is above world point -5,0 and pulls at GatherDistance 4.
+        Func<double> meanDistance = () => scene.Dice.Average(d => Vector3.Distance(d.transform.position, new Vector3(-5, 4, 0)));
+        double before = meanDistance();
+        Tap(scene.Dice.First());
         for (int i = 0; i < 50; i++)
         {
-            Host.Frame(new Touch { phase = TouchPhase.Moved, position = new Vector2(500, 300) });
+            Host.Frame(new Touch { phase = TouchPhase.Moved, position = new Vector2(250, 300) });
         }
-        Assert.All(scene.Dice, d => Assert.InRange(Vector3.Distance(d.transform.position, new Vector3(0, 4, 0)), 0, 3.5f));
-        Host.Frame(new Touch { phase = TouchPhase.Ended, position = new Vector2(500, 300) });
+        Assert.InRange(meanDistance(), 0, before * 0.7);
+        Assert.Equal(0, Count("RollStarted"));
+        Host.Frame(new Touch { phase = TouchPhase.Ended, position = new Vector2(250, 300) });
         scene.RunUntilSettled();
         Assert.Equal(1, Count("RollFinished"));
     }

@@ -165,8 +165,8 @@ namespace UnityEngine
         const float RestSpeed = 0.5f;
         const float RestSpin = 1f;
         const float TimeToSleep = 0.2f;
-        // Bodies side by side are pushed this far apart, so that a die's sensors don't touch its
-        // neighbours.
+        // A body is pushed this far clear of what it touches at its sides, so that a die's sensors
+        // touch only what it rests on.
         const float Skin = 0.05f;
 
         static HashSet<(Collider, Collider)> triggerPairs = new HashSet<(Collider, Collider)>();
@@ -273,7 +273,8 @@ namespace UnityEngine
             var contacts = new HashSet<Collider>();
             foreach (var own in colliders.OfType<BoxCollider>().Where(c => !c.isTrigger && c.attachedRigidbody == body))
             {
-                foreach (var other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body))
+                // Static colliders come last, so that no other body leaves this one inside them.
+                foreach (var other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body).OrderBy(c => c.attachedRigidbody == null))
                 {
                     Vector3 delta = other.transform.position - own.transform.position;
                     Vector3 reach = own.extents + other.extents;
@@ -297,15 +298,22 @@ namespace UnityEngine
                     {
                         continue;
                     }
+                    if (axis == 1 && other.attachedRigidbody != null && (Math.Abs(delta.x) > other.extents.x || Math.Abs(delta.z) > other.extents.z))
+                    {
+                        // A body rests on another only with its centre above it; else it slides off.
+                        axis = reach.x - Math.Abs(delta.x) < reach.z - Math.Abs(delta.z) ? 0 : 2;
+                        depth = reach[axis] - Math.Abs(delta[axis]);
+                    }
                     // Pushed out along the axis of least overlap; the velocity into the surface is
                     // reversed and damped, and the rest is slowed by friction.
                     float side = delta[axis] > 0 ? -1f : 1f;
                     var normal = new Vector3(axis == 0 ? side : 0, axis == 1 ? side : 0, axis == 2 ? side : 0);
-                    t.position += normal * (depth + (other.attachedRigidbody != null && axis != 1 ? Skin : 0f));
+                    t.position += normal * (depth + (axis != 1 ? Skin : 0f));
                     float into = Vector3.Dot(velocity, normal);
                     Vector3 along = velocity - normal * into;
                     velocity = along * (1 - Friction) + normal * (into < 0 ? -into * Bounce : into);
-                    spin = spin * (1 - SpinDamping);
+                    // Friction at the contact point turns the body over in the direction it slides.
+                    spin = spin * (1 - SpinDamping) + Vector3.Cross(normal, along) * (3 * Friction);
                     grounded |= normal.y > 0;
                     contacts.Add(other);
                     if (!body.contacts.Contains(other))
@@ -371,8 +379,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Spheres are tested exactly against spheres and turned boxes; two boxes by the world-axis
-        /// boxes around them.
+        /// A box is taken as the world-axis box around its turned shape, as for contacts, so that a
+        /// die's sensor touches what the die rests on.
         /// </summary>
         static bool Overlap(Collider a, Collider b)
         {
@@ -382,13 +390,10 @@ namespace UnityEngine
             }
             if (a is SphereCollider sphere)
             {
-                if (b is BoxCollider box)
-                {
-                    Vector3 local = box.ToLocal(sphere.transform.position);
-                    var nearest = new Vector3(Math.Clamp(local.x, -box.size.x / 2, box.size.x / 2), Math.Clamp(local.y, -box.size.y / 2, box.size.y / 2), Math.Clamp(local.z, -box.size.z / 2, box.size.z / 2));
-                    return Vector3.Distance(local, nearest) < sphere.radius;
-                }
-                return Vector3.Distance(a.transform.position, b.transform.position) < sphere.radius + ((SphereCollider)b).radius;
+                Vector3 local = sphere.transform.position - b.transform.position;
+                Vector3 half = b.extents;
+                var nearest = new Vector3(Math.Clamp(local.x, -half.x, half.x), Math.Clamp(local.y, -half.y, half.y), Math.Clamp(local.z, -half.z, half.z));
+                return b is SphereCollider ? local.magnitude < sphere.radius + half.x : Vector3.Distance(local, nearest) < sphere.radius;
             }
             Vector3 delta = a.transform.position - b.transform.position;
             Vector3 reach = a.extents + b.extents;
