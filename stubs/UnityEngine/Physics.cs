@@ -15,7 +15,7 @@ namespace UnityEngine
         [SerializeField] bool kinematic;
         internal Vector3 angularVelocity;
         internal Vector3 linearVelocity;
-        bool sleeping;
+        internal bool sleeping;
         internal float restTime;
         internal HashSet<Collider> contacts = new HashSet<Collider>();
 
@@ -54,12 +54,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A unit mass with a cube's inertia (size²/6); the spin is capped as in Unity.
+        /// A unit mass with the inertia of a cube as big as its box (size²/6); the spin is capped
+        /// as in Unity.
         /// </summary>
         public void AddTorque(Vector3 torque, ForceMode mode)
         {
-            var box = GetComponent<BoxCollider>();
-            float size = box == null ? 1f : (box.size.x + box.size.y + box.size.z) / 3;
+            Vector3 box = GetComponent<BoxCollider>().size;
+            float size = (box.x + box.y + box.z) / 3;
             angularVelocity += torque * (6f / (size * size));
             if (angularVelocity.magnitude > MaxAngularVelocity)
             {
@@ -74,12 +75,6 @@ namespace UnityEngine
         {
             sleeping = false;
             restTime = 0;
-        }
-
-        internal void Sleep()
-        {
-            sleeping = true;
-            linearVelocity = angularVelocity = Vector3.zero;
         }
     }
 
@@ -103,7 +98,6 @@ namespace UnityEngine
             }
         }
 
-
         /// <summary>
         /// Half the size of the world-axis box around the turned shape.
         /// </summary>
@@ -125,11 +119,6 @@ namespace UnityEngine
                 return new Vector3(Math.Abs(a.x) + Math.Abs(b.x) + Math.Abs(c.x), Math.Abs(a.y) + Math.Abs(b.y) + Math.Abs(c.y), Math.Abs(a.z) + Math.Abs(b.z) + Math.Abs(c.z));
             }
         }
-
-        /// <summary>
-        /// The point's position in the box's own frame, from its centre.
-        /// </summary>
-        internal Vector3 ToLocal(Vector3 point) { return Quaternion.Inverse(transform.rotation) * (point - transform.position); }
     }
 
     public class SphereCollider : Collider
@@ -180,8 +169,9 @@ namespace UnityEngine
             float nearest = maxDistance;
             foreach (var box in Colliders().OfType<BoxCollider>().Where(c => !c.isTrigger && (layerMask & (1 << c.gameObject.layer)) != 0))
             {
-                Vector3 origin = box.ToLocal(ray.origin);
-                Vector3 direction = Quaternion.Inverse(box.transform.rotation) * ray.direction;
+                Quaternion toLocal = Quaternion.Inverse(box.transform.rotation);
+                Vector3 origin = toLocal * (ray.origin - box.transform.position);
+                Vector3 direction = toLocal * ray.direction;
                 float enter = 0f;
                 float exit = nearest;
                 for (int axis = 0; axis < 3 && enter <= exit; axis++)
@@ -218,15 +208,17 @@ namespace UnityEngine
         internal static void Simulate(float dt)
         {
             Collider[] colliders = Colliders();
-            foreach (var body in colliders.OfType<BoxCollider>().Where(c => !c.isTrigger).Select(c => c.attachedRigidbody).Where(b => b != null).Distinct())
+            // A body is a Rigidbody with its box on the same object.
+            foreach (var own in colliders.OfType<BoxCollider>().Where(c => !c.isTrigger && c.GetComponent<Rigidbody>() != null))
             {
+                var body = own.GetComponent<Rigidbody>();
                 if (body.isKinematic)
                 {
                     body.contacts.Clear();
                 }
-                else if (!body.IsSleeping())
+                else if (!body.sleeping)
                 {
-                    Move(body, colliders, dt);
+                    Move(body, own, colliders, dt);
                 }
             }
 
@@ -258,7 +250,7 @@ namespace UnityEngine
             triggerPairs = pairs;
         }
 
-        static void Move(Rigidbody body, Collider[] colliders, float dt)
+        static void Move(Rigidbody body, BoxCollider own, Collider[] colliders, float dt)
         {
             Transform t = body.transform;
             Vector3 velocity = body.velocity + new Vector3(0, Gravity * dt, 0);
@@ -271,56 +263,53 @@ namespace UnityEngine
 
             bool grounded = false;
             var contacts = new HashSet<Collider>();
-            foreach (var own in colliders.OfType<BoxCollider>().Where(c => !c.isTrigger && c.attachedRigidbody == body))
+            // Static colliders come last, so that no other body leaves this one inside them.
+            foreach (var other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body).OrderBy(c => c.attachedRigidbody == null))
             {
-                // Static colliders come last, so that no other body leaves this one inside them.
-                foreach (var other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body).OrderBy(c => c.attachedRigidbody == null))
+                Vector3 delta = other.transform.position - own.transform.position;
+                Vector3 reach = own.extents + other.extents;
+                int axis = -1;
+                float depth = float.MaxValue;
+                for (int i = 0; i < 3; i++)
                 {
-                    Vector3 delta = other.transform.position - own.transform.position;
-                    Vector3 reach = own.extents + other.extents;
-                    int axis = -1;
-                    float depth = float.MaxValue;
-                    for (int i = 0; i < 3; i++)
+                    float overlap = reach[i] - Math.Abs(delta[i]);
+                    if (overlap <= 0)
                     {
-                        float overlap = reach[i] - Math.Abs(delta[i]);
-                        if (overlap <= 0)
-                        {
-                            axis = -1;
-                            break;
-                        }
-                        if (overlap < depth)
-                        {
-                            axis = i;
-                            depth = overlap;
-                        }
+                        axis = -1;
+                        break;
                     }
-                    if (axis < 0)
+                    if (overlap < depth)
                     {
-                        continue;
+                        axis = i;
+                        depth = overlap;
                     }
-                    if (axis == 1 && other.attachedRigidbody != null && (Math.Abs(delta.x) > other.extents.x || Math.Abs(delta.z) > other.extents.z))
-                    {
-                        // A body rests on another only with its centre above it; else it slides off.
-                        axis = reach.x - Math.Abs(delta.x) < reach.z - Math.Abs(delta.z) ? 0 : 2;
-                        depth = reach[axis] - Math.Abs(delta[axis]);
-                    }
-                    // Pushed out along the axis of least overlap; the velocity into the surface is
-                    // reversed and damped, and the rest is slowed by friction.
-                    float side = delta[axis] > 0 ? -1f : 1f;
-                    var normal = new Vector3(axis == 0 ? side : 0, axis == 1 ? side : 0, axis == 2 ? side : 0);
-                    t.position += normal * (depth + (axis != 1 ? Skin : 0f));
-                    float into = Vector3.Dot(velocity, normal);
-                    Vector3 along = velocity - normal * into;
-                    velocity = along * (1 - Friction) + normal * (into < 0 ? -into * Bounce : into);
-                    // Friction at the contact point turns the body over in the direction it slides.
-                    spin = spin * (1 - SpinDamping) + Vector3.Cross(normal, along) * (3 * Friction);
-                    grounded |= normal.y > 0;
-                    contacts.Add(other);
-                    if (!body.contacts.Contains(other))
-                    {
-                        Host.SendToObject(other.gameObject, "OnCollisionEnter", new Collision());
-                        Host.SendToObject(body.gameObject, "OnCollisionEnter", new Collision());
-                    }
+                }
+                if (axis < 0)
+                {
+                    continue;
+                }
+                if (axis == 1 && other.attachedRigidbody != null && (Math.Abs(delta.x) > other.extents.x || Math.Abs(delta.z) > other.extents.z))
+                {
+                    // A body rests on another only with its centre above it; else it slides off.
+                    axis = reach.x - Math.Abs(delta.x) < reach.z - Math.Abs(delta.z) ? 0 : 2;
+                    depth = reach[axis] - Math.Abs(delta[axis]);
+                }
+                // Pushed out along the axis of least overlap; the velocity into the surface is
+                // reversed and damped, and the rest is slowed by friction.
+                float side = delta[axis] > 0 ? -1f : 1f;
+                var normal = new Vector3(axis == 0 ? side : 0, axis == 1 ? side : 0, axis == 2 ? side : 0);
+                t.position += normal * (depth + (axis != 1 ? Skin : 0f));
+                float into = Vector3.Dot(velocity, normal);
+                Vector3 along = velocity - normal * into;
+                velocity = along * (1 - Friction) + normal * (into < 0 ? -into * Bounce : into);
+                // Friction at the contact point turns the body over in the direction it slides.
+                spin = spin * (1 - SpinDamping) + Vector3.Cross(normal, along) * (3 * Friction);
+                grounded |= normal.y > 0;
+                contacts.Add(other);
+                if (!body.contacts.Contains(other))
+                {
+                    Host.SendToObject(other.gameObject, "OnCollisionEnter", new Collision());
+                    Host.SendToObject(body.gameObject, "OnCollisionEnter", new Collision());
                 }
             }
             body.contacts = contacts;
@@ -329,7 +318,7 @@ namespace UnityEngine
 
             if (grounded && velocity.magnitude < RestSpeed && spin.magnitude < RestSpin)
             {
-                Settle(body);
+                Settle(body, own);
             }
             else
             {
@@ -341,11 +330,10 @@ namespace UnityEngine
         /// Turns a resting body so that its local axis nearest to world up points straight up,
         /// standing on the same surface, and lets it sleep once it has rested a while.
         /// </summary>
-        static void Settle(Rigidbody body)
+        static void Settle(Rigidbody body, BoxCollider box)
         {
             Transform t = body.transform;
-            var box = body.GetComponent<BoxCollider>();
-            float bottom = box == null ? 0 : box.transform.position.y - box.extents.y;
+            float bottom = t.position.y - box.extents.y;
             Vector3 upmost = Vector3.up;
             float best = -2f;
             foreach (var axis in new[] { new Vector3(1, 0, 0), Vector3.up, new Vector3(0, 0, 1) })
@@ -366,16 +354,10 @@ namespace UnityEngine
                 float angle = (float)(Math.Acos(Math.Clamp(best, -1f, 1f)) * 180 / Math.PI);
                 t.rotation = Quaternion.AngleAxis(angle, turnAxis) * t.rotation;
             }
-            if (box != null)
-            {
-                t.position += new Vector3(0, bottom - (box.transform.position.y - box.extents.y), 0);
-            }
+            t.position += new Vector3(0, bottom - (t.position.y - box.extents.y), 0);
             body.linearVelocity = body.angularVelocity = Vector3.zero;
             body.restTime += Host.FrameTime;
-            if (body.restTime >= TimeToSleep)
-            {
-                body.Sleep();
-            }
+            body.sleeping = body.restTime >= TimeToSleep;
         }
 
         /// <summary>
