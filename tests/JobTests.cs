@@ -116,7 +116,7 @@ public class JobTests : IDisposable
         Assert.All(scene.Dice, d => Assert.InRange(d.LandedOn, 1, 6));
 
         Tap(scene.Dice.First());
-        while (Count("RollFinished") < 2)
+        for (int frame = 0; frame < 3000 && Count("RollFinished") < 2; frame++)
         {
             Host.Frame();
         }
