@@ -208,6 +208,8 @@ namespace UnityEngine
         internal static void Simulate(float dt)
         {
             Collider[] colliders = Colliders();
+            // Looked up once a step: each collider's body, or null for a static collider.
+            var bodyOf = colliders.ToDictionary(c => c, c => c.attachedRigidbody);
             // A body is a Rigidbody with its box on the same object.
             foreach (var own in colliders.OfType<BoxCollider>().Where(c => !c.isTrigger && c.GetComponent<Rigidbody>() != null))
             {
@@ -218,7 +220,7 @@ namespace UnityEngine
                 }
                 else if (!body.sleeping)
                 {
-                    Move(body, own, colliders, dt);
+                    Move(body, own, colliders, bodyOf, dt);
                 }
             }
 
@@ -233,8 +235,8 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    Rigidbody bodyA = a.attachedRigidbody;
-                    Rigidbody bodyB = b.attachedRigidbody;
+                    Rigidbody bodyA = bodyOf[a];
+                    Rigidbody bodyB = bodyOf[b];
                     if ((bodyA == null && bodyB == null) || bodyA == bodyB || !Overlap(a, b))
                     {
                         continue;
@@ -250,7 +252,7 @@ namespace UnityEngine
             triggerPairs = pairs;
         }
 
-        static void Move(Rigidbody body, BoxCollider own, Collider[] colliders, float dt)
+        static void Move(Rigidbody body, BoxCollider own, Collider[] colliders, Dictionary<Collider, Rigidbody> bodyOf, float dt)
         {
             Transform t = body.transform;
             Vector3 velocity = body.velocity + new Vector3(0, Gravity * dt, 0);
@@ -264,7 +266,7 @@ namespace UnityEngine
             bool grounded = false;
             var contacts = new HashSet<Collider>();
             // Static colliders come last, so that no other body leaves this one inside them.
-            foreach (var other in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body).OrderBy(c => c.attachedRigidbody == null))
+            foreach (var other in colliders.Where(c => !c.isTrigger && bodyOf[c] != body).OrderBy(c => bodyOf[c] == null))
             {
                 Vector3 delta = other.transform.position - own.transform.position;
                 Vector3 reach = own.extents + other.extents;
@@ -288,7 +290,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (axis == 1 && other.attachedRigidbody != null && (Math.Abs(delta.x) > other.extents.x || Math.Abs(delta.z) > other.extents.z))
+                if (axis == 1 && bodyOf[other] != null && (Math.Abs(delta.x) > other.extents.x || Math.Abs(delta.z) > other.extents.z))
                 {
                     // A body rests on another only with its centre above it; else it slides off.
                     axis = reach.x - Math.Abs(delta.x) < reach.z - Math.Abs(delta.z) ? 0 : 2;
