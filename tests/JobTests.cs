@@ -131,6 +131,16 @@ public class JobTests : IDisposable
     {
         RollAndCheckTopFaces();
         Assert.All(scene.Dice, d => Assert.Equal(new[] { d.LandedOn - 1 }, Enumerable.Range(0, 6).Where(i => d.dieGlow.meshes[i].enabled)));
+
+        // A tray below y 0 still lights the top face.
+        Die die = scene.Dice.First();
+        int face = die.LandedOn % 6 + 1;
+        die.transform.position = new Vector3(0, -10, 0);
+        die.transform.rotation = die.color.RotationVectors.GetFinishedRotation(face);
+        die.RollStarted();
+        Host.Frame();
+        Host.Frame();
+        Assert.Equal(new[] { face - 1 }, Enumerable.Range(0, 6).Where(i => die.dieGlow.meshes[i].enabled));
     }
 
     [Fact]

@@ -116,7 +116,11 @@ namespace DiceSuite
         {
             UnRegister();
 
-            transform.position = DieManager.Instance.DieEnterTransform.position;
+            // The manager may already be gone when the scene unloads or the app quits.
+            if (DieManager.Instance != null)
+            {
+                transform.position = DieManager.Instance.DieEnterTransform.position;
+            }
             for (int i = 0; i < Sensors.Count; i++)
             {
                 Sensors[i].Landed -= Landed;

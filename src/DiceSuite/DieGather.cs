@@ -72,10 +72,10 @@ namespace DiceSuite
                         }
                     }
 
-                    if (Input.GetTouch(i).phase == TouchPhase.Ended)
+                    if (Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled)
                     {
-                        // Any touch ending while pulling releases, not only the one that started
-                        // the gather.
+                        // Any touch ending or cancelled while pulling releases, not only the one
+                        // that started the gather.
                         if (pulling)
                         {
                             CallRoll();

@@ -69,7 +69,8 @@ namespace DiceSuite
 
         void setMeshes()
         {
-            float y = 0;
+            // Starts below every height, so a die below y 0 still has a highest face.
+            float y = float.NegativeInfinity;
             for (int i = 0; i < meshes.Length; i++)
             {
                 meshes[i].enabled = false;
@@ -82,8 +83,6 @@ namespace DiceSuite
                 }
                 meshes[i].enabled = false;
             }
-            // Assumes at least one mesh is above y 0, otherwise GoingToLandOn stays at its
-            // previous or zero value.
             meshes[GoingToLandOn - 1].enabled = true;
         }
     }
