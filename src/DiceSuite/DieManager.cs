@@ -140,10 +140,8 @@ namespace DiceSuite
 				for (int j = 0; j < AllUsedColors[i].PositionVectors.vectors.Length; j++)
 				{
 					var die = Instantiate(AllUsedColors[i].DicePrefab, DieEnterTransform.position, Quaternion.identity, DicePools[i].transform);
-					Die diedie = die.GetComponent<Die>();
-					DicePools[i].Pool.Add(diedie);
-					Rigidbody rb = die.GetComponent<Rigidbody>();
-					dieGather.rigidbodies[totalDice] = rb;
+					DicePools[i].Pool.Add(die.GetComponent<Die>());
+					dieGather.rigidbodies[totalDice] = die.GetComponent<Rigidbody>();
 					totalDice++;
 				}
 			}
@@ -269,17 +267,17 @@ namespace DiceSuite
 		/// <summary>
 		/// Registers a die so it is launched with the next roll
 		/// </summary>
-		/// <param name="go"></param>
+		/// <param name="die"></param>
 		/// <param name="dieColor"></param>
 		/// <returns></returns>
-		public bool RegisterDie(Die go, DieColor dieColor)
+		public bool RegisterDie(Die die, DieColor dieColor)
 		{
 			All_Dice.TryGetValue(dieColor, out var dicelist);
 			// Throws if dieColor was not in AllUsedColors at Start, because dicelist stays null.
-			if (dicelist.Contains(go)) return false;	// Cannot register something that is currently registered
-			go.rb.isKinematic = true;
-			Launch += go.Launch;
-			dicelist.Add(go);
+			if (dicelist.Contains(die)) return false;	// Cannot register something that is currently registered
+			die.rb.isKinematic = true;
+			Launch += die.Launch;
+			dicelist.Add(die);
 			registeredDice++;
 			return true;
 		}
