@@ -380,7 +380,7 @@ namespace DiceSuite
             }
         }
 
-        void Landed(int name)
+        void Landed(int face)
         {
             // Kinematic stops physics from moving the die off the reported face.
             rb.isKinematic = true;
@@ -395,7 +395,7 @@ namespace DiceSuite
                 }
             }
 
-            LandedOn = name;
+            LandedOn = face;
             DieManager.Instance.LandedOn(this, LandedOn);
         }
 

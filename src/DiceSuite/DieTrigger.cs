@@ -7,17 +7,17 @@ namespace DiceSuite
     public class DieTrigger : MonoBehaviour
     {
         public Action<int> Landed = (int a) => { };
-        int triggerName;
+        int face;
         public SphereCollider trigger { get; private set; }
         private void Awake()
         {
             // The GameObject name must be an integer face number, or Awake throws.
-            triggerName = Int32.Parse(this.gameObject.name);
+            face = Int32.Parse(this.gameObject.name);
             trigger = GetComponent<SphereCollider>();
         }
         private void OnTriggerEnter(Collider other)
         {
-            Landed?.Invoke(triggerName);
+            Landed?.Invoke(face);
             // Reports only the first contact; the collider stays off until turned back on.
             trigger.enabled = false;
         }
