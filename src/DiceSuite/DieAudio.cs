@@ -49,8 +49,7 @@ namespace DiceSuite
                 AudioSource[] sources = new AudioSource[poolMax];
                 for(int j = 0; j < poolMax; j++)
                 {
-                    AudioSource source = Instantiate(SoundLibrary[i], t);
-                    sources[j] = source;
+                    sources[j] = Instantiate(SoundLibrary[i], t);
                 }
                 // Keys are prefab names; duplicate names throw on Add.
                 audioPool.Add(SoundLibrary[i].name, sources);

@@ -81,7 +81,6 @@ namespace DiceSuite
                     LandedOn = GoingToLandOn = i + 1;
                     y = transforms[i].position.y;
                 }
-                meshes[i].enabled = false;
             }
             meshes[GoingToLandOn - 1].enabled = true;
         }

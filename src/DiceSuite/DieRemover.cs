@@ -15,8 +15,8 @@ namespace DiceSuite
         /// </summary>
         private void OnTriggerEnter(Collider other)
 		{
-			var dieTrigger = other.GetComponent<Die>();
-			if (dieTrigger != null) dieEntered.Add(dieTrigger);
+			var die = other.GetComponent<Die>();
+			if (die != null) dieEntered.Add(die);
 		}
 		/// <summary>
 		/// Hooked to AllHome, so exited dice vanish only once all are home.
